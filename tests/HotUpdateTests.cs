@@ -15,6 +15,7 @@ namespace VELNOTIX.Tests
         private readonly List<string> m_files = new List<string>();
         private readonly List<string> m_errors = new List<string>();
         private readonly List<int> m_prompts = new List<int>();
+        private readonly Dictionary<string, float> m_progress = new Dictionary<string, float>();
         private readonly string m_local;
         private int m_finished;
 
@@ -25,6 +26,7 @@ namespace VELNOTIX.Tests
             Host.Fresh<LanguageManager>();
             Host.Fresh<ServerManager>();
             m_downloads = Host.Fresh<DownloadManager>();
+            m_downloads.fileProgressCallback = (progress, info) => m_progress[info.URL] = progress;
             m_downloads.fileFinishCallback = info => m_files.Add(info.URL);
             m_downloads.finishCallback = go => m_finished++;
             m_downloads.errorCallback = (text, button, retry) => m_errors.Add(text);
@@ -84,6 +86,7 @@ namespace VELNOTIX.Tests
             Assert.Equal(new[] { "a.ab", "sub/b.ab" }, m_files);
             Assert.Equal("alpha", File.ReadAllText(m_local + "a.ab"));
             Assert.Equal("beta", File.ReadAllText(m_local + "sub/b.ab"));
+            Assert.Equal(1f, m_progress["sub/b.ab"]);
             Assert.Equal(File.ReadAllText(Path.Combine(m_host.Root, "www/res/Manifest.txt")), File.ReadAllText(m_local + "Manifest.txt"));
 
             Startup();

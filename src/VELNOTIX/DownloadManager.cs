@@ -614,6 +614,10 @@ namespace VELNOTIX
                     {
                         yield return null;
                         this.TryUpdateSpeedAndProgress((int)(www.progress * ri.Size));
+                        if (null != this.fileProgressCallback)
+                        {
+                            this.fileProgressCallback(www.progress, ri);
+                        }
                     }
                     while (!www.isDone);
 
