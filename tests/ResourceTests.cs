@@ -95,6 +95,7 @@ namespace VELNOTIX.Tests
             ResourceManager.LoadAssetObject<Texture>("ui", "frame");
             ResourceManager.LoadAssetObject<Texture>("ui", "frame");
             ResourceManager.LoadAssetObject<AudioClip>("ui", "click");
+            ResourceManager.LoadAssetObject<Texture>("icon");
 
             ResourceManager.UnloadAssetObjectType(ObjectType.Texture);
             Assert.Equal(new[] { "ui.ab#button", "ui.ab#click" }, new SortedSet<string>(Cache().Keys));

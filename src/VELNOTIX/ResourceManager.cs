@@ -259,8 +259,8 @@ namespace VELNOTIX
         }
 
         /// <summary>
-        /// Same per-reference queueing as _UnloadAllAssetObject, limited to one ObjectType. Every
-        /// queued entry goes through the bundle overload, whose key is "path#name".
+        /// Same per-reference queueing and unloading as _UnloadAllAssetObject, limited to one
+        /// ObjectType.
         /// </summary>
         private void _UnloadAssetObjectType(ObjectType objectType)
         {
@@ -278,7 +278,14 @@ namespace VELNOTIX
             }
             foreach (AssetObject obj in list)
             {
-                _UnloadAssetObject(obj.assetbundlePath, obj.assetName);
+                if (string.IsNullOrEmpty(obj.assetbundlePath))
+                {
+                    _UnloadAssetObject(obj.assetName);
+                }
+                else
+                {
+                    _UnloadAssetObject(obj.assetbundlePath, obj.assetName);
+                }
             }
         }
 
