@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -132,29 +133,70 @@ namespace VELNOTIX.Tests
             Assert.Empty(ResourceManager.GetAllAssetsNameInAB("nowhere"));
         }
 
+        private AssetBundleManager Manager(string dependencies)
+        {
+            m_host.Write("Asset/PC/AssetBundles/AssetBundles", "AssetBundleManifest\n" + dependencies);
+            var manager = new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
+            manager.Init();
+            return manager;
+        }
+
         [Fact]
         public void BundleManagerCountsReferencesWithDependencies()
         {
-            var manager = new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
-            manager.Init();
-            BundleObject ui = manager.LoadAssetBundle("ui.ab");
-            Assert.Same(ui, manager.LoadAssetBundle("ui.ab"));
-            BundleObject common = Assert.Single(ui.dependBundleObjects);
-            Assert.Equal(2, ui.refCount);
-            Assert.Equal(1, common.refCount);
+            foreach (string name in new[] { "a", "b", "c" })
+                m_host.Write("Asset/PC/AssetBundles/" + name + ".ab", name + ".png\n");
+            AssetBundleManager manager = Manager("a.ab: b.ab missing.ab\nb.ab: c.ab\n");
+            Dictionary<string, BundleObject> cache = Field<Dictionary<string, BundleObject>>(manager, "bundleCache");
+            Func<string> counts = () => string.Join(" ", new[] { "a.ab", "b.ab", "c.ab" }.Select(k => cache.ContainsKey(k) ? cache[k].refCount : 0));
 
-            manager.UnloadAssetBundle("ui.ab");
-            Assert.NotNull(ui.assetbundle);
-            Assert.Null(common.assetbundle);
+            // c is counted through b and directly; the missing dependency is left out.
+            BundleObject a = manager.LoadAssetBundle("a.ab");
+            Assert.Equal(new[] { "b.ab", "c.ab" }, a.dependBundleObjects.Select(o => o.assetbundlePath));
+            Assert.Equal("1 1 2", counts());
+
+            // A second load, from the cache or joining a running load, then one unload leaves one load's counts.
+            Assert.Same(a, manager.LoadAssetBundle("a.ab"));
+            manager.UnloadAssetBundle("a.ab");
+            Assert.Equal("1 1 2", counts());
 
             BundleObject loaded = null;
-            manager.LoadAssetBundleAsync("ui.ab", b => loaded = b);
-            Assert.Same(ui, loaded);
-            Assert.Equal(2, ui.refCount);
+            manager.LoadAssetBundleAsync("a.ab", o => loaded = o);
+            Assert.Same(a, loaded);
+            manager.UnloadAssetBundle("a.ab");
+            Assert.Equal("1 1 2", counts());
 
             manager.UnloadAllAssetBundle();
-            manager.UnloadAllAssetBundle();
-            Assert.Null(ui.assetbundle);
+            Assert.Null(a.assetbundle);
+            Assert.Empty(cache);
+
+            int calls = 0;
+            manager.LoadAssetBundleAsync("a.ab", o => calls++);
+            manager.LoadAssetBundleAsync("a.ab", o => calls++);
+            Host.RunUntil(() => calls == 2);
+            manager.UnloadAssetBundle("a.ab");
+            Assert.Equal("1 1 2", counts());
+        }
+
+        [Fact]
+        public void ABundleThatFailsToLoadCallsBackNullAndLoadsOnceTheFileIsGood()
+        {
+            m_host.Write("Asset/PC/AssetBundles/bad.ab", "");
+            AssetBundleManager manager = Manager("");
+            List<BundleObject> results = new List<BundleObject>();
+            manager.LoadAssetBundleAsync("bad.ab", results.Add);
+            manager.LoadAssetBundleAsync("bad.ab", results.Add);
+            Host.RunUntil(() => results.Count == 2, 2);
+            manager.LoadAssetBundleAsync("bad.ab", results.Add);
+            Host.RunUntil(() => results.Count == 3, 2);
+            Assert.All(results, Assert.Null);
+
+            Assert.Null(manager.LoadAssetBundle("bad.ab").assetbundle);
+            m_host.Write("Asset/PC/AssetBundles/bad.ab", "bad.png\n");
+            BundleObject loaded = null;
+            manager.LoadAssetBundleAsync("bad.ab", o => loaded = o);
+            Host.RunUntil(() => loaded != null, 2);
+            Assert.NotNull(loaded.assetbundle);
         }
     }
 }

@@ -70,8 +70,9 @@ namespace VELNOTIX
                     {
                         if (dependPath == assetbundlePath) continue;                        
                         var dependBundleObject = LoadAssetBundle(dependPath);
-                        // A missing dependency adds null here.
-                        bundleObject.dependBundleObjects.Add(dependBundleObject);
+                        // A missing dependency is left out of the list.
+                        if (dependBundleObject != null)
+                            bundleObject.dependBundleObjects.Add(dependBundleObject);
                     }
                 }
                 
@@ -79,10 +80,12 @@ namespace VELNOTIX
             else
             {
                 bundleObject = bundleCache[assetbundlePath];
+                // A cache hit references its dependencies again, as a new load does, since
+                // UnloadAssetBundle releases them on every unload.
+                foreach (BundleObject dependBundleObject in bundleObject.dependBundleObjects)
+                    LoadAssetBundle(dependBundleObject.assetbundlePath);
             }
 
-            // A cache hit only counts this bundle; its dependencies keep their old counts on this
-            // path.
             bundleObject.refCount++;
             return bundleObject;
         }
@@ -93,25 +96,31 @@ namespace VELNOTIX
             if (asyncLoadQueue.Contains(assetbundlePath))
             {                 
                 // Joins the load already running: takes a reference and waits on the same
-                // completion callback.
+                // completion callback, which then references the dependencies as a cache hit does.
                 bundleCache[assetbundlePath].refCount++;
-		        bundleCache[assetbundlePath].onComplete +=  onloadCompleted;
+		        bundleCache[assetbundlePath].onComplete += delegate (BundleObject loaded)
+                {
+                    if (loaded != null)
+                        foreach (BundleObject obj in loaded.dependBundleObjects)
+                            LoadAssetBundle(obj.assetbundlePath);
+                    onloadCompleted(loaded);
+                };
                 return;
             }          
             //资源正在常驻内存 从缓存中返回
             if (bundleCache.ContainsKey(assetbundlePath))
             {
                 BundleObject bundle = bundleCache[assetbundlePath];
-                // A null bundle means an async load left the entry without a loaded bundle, so it
-                // is loaded again.
+                // A null bundle means a synchronous load could not load the file, so it is loaded
+                // again.
                 if (bundle.assetbundle != null)
                 {
                     bundle.refCount++;
-                    // Each dependency gets a reference too, matching UnloadAssetBundle, which
-                    // releases them.
+                    // Each dependency gets a reference too, with its own dependencies, matching
+                    // UnloadAssetBundle, which releases them.
                     foreach(BundleObject obj in bundle.dependBundleObjects)
                     {
-                        obj.refCount++;
+                        LoadAssetBundle(obj.assetbundlePath);
                     }                
                     onloadCompleted(bundle);
                     return;
@@ -142,7 +151,10 @@ namespace VELNOTIX
             }
             else
             {
+                // A cached entry left without a bundle is loaded again for this caller alone.
                 bundleObject = bundleCache[assetbundlePath];
+                bundleObject.refCount++;
+                bundleObject.onComplete = onloadCompleted;
             }
             // 文件不存在
             if (!File.Exists(m_bundlePath + assetbundlePath))
@@ -160,6 +172,9 @@ namespace VELNOTIX
             if (createRequest.assetBundle == null)
             {
                Debug.LogError(" Load AssetBundle error:"+ assetbundlePath);
+               asyncLoadQueue.Remove(assetbundlePath);
+               bundleCache.Remove(assetbundlePath);
+               bundleObject.onComplete(null);
                yield break;
 
             }
@@ -176,15 +191,15 @@ namespace VELNOTIX
             onloadDependComplete = delegate (BundleObject obj)
             {
 
-                bundleObject.dependBundleObjects.Add(obj);
+                if (obj != null)
+                    bundleObject.dependBundleObjects.Add(obj);
                 needLoad--;
             };
 
             bundleObject.assetbundle = createRequest.assetBundle;
 
-            // Unlike the synchronous path, this needs a manifest; without one, Init must have
-            // failed to find it.
-            var dependencies = manifest.GetAllDependencies(assetbundlePath);
+            // Without a manifest, as on the synchronous path, no dependency is loaded.
+            var dependencies = manifest != null ? manifest.GetAllDependencies(assetbundlePath) : new string[0];
             needLoad = dependencies.Length;
             foreach (var dependPath in dependencies)
             {

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (not Unity itself): asset bundles, Resources and the asset types.
 // A stand-in bundle file is UTF-8 text, one asset path a line; the manifest bundle starts with the
 // line "AssetBundleManifest" and has a line "bundle: dependency ..." for each bundle. An asset's
-// type follows its extension and its name is its file name without extension.
+// type follows its extension and its name is its file name without extension. An empty file is
+// not a bundle and fails to load, as a damaged one does in the engine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromFile(string path)
         {
-            if (!File.Exists(path))
+            if (!File.Exists(path) || new FileInfo(path).Length == 0)
                 return null;
             AssetBundle bundle = new AssetBundle();
             bundle.name = Path.GetFileName(path);
