@@ -63,7 +63,7 @@ namespace VELNOTIX.Tests
             new SmallXmlParser().Parse(new StringReader("<a><Return>one</Return><b>x</b><RETURN>two</RETURN></a>"), handler);
             Assert.Equal("two", result);
 
-            new SmallXmlParser().Parse(new StringReader("<a><b>x</b></a>"), new SoapResultHandler(r => result = r));
+            new SmallXmlParser().Parse(new StringReader("<a><b>x</b></a>"), handler);
             Assert.Null(result);
 
             Assert.ThrowsAny<Exception>(() => new SmallXmlParser().Parse(new StringReader("not xml"), handler));

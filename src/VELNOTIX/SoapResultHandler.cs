@@ -17,7 +17,8 @@ namespace VELNOTIX {
 
         public void OnStartParsing(SmallXmlParser parser)
         {
-            
+            // A handler reused for another reply starts without the last reply's result.
+            _Result = null;
         }
 
         public void OnEndParsing(SmallXmlParser parser)
