@@ -120,6 +120,32 @@ namespace VELNOTIX.Tests
         }
 
         [Fact]
+        public void AFileThatDiffersFromItsManifestEntryIsNotSaved()
+        {
+            Manifest("1", "a.ab=alpha");
+            m_host.Write("www/res/a.ab", "alpha 2");
+
+            Startup();
+            Assert.Equal(0, m_finished);
+            Assert.Equal("A resource could not be downloaded:\na.ab", m_errors[0]);
+            Assert.False(File.Exists(m_local + "a.ab"));
+        }
+
+        [Fact]
+        public void AnHttpsResUrlThatKeepsFailingIsNeverFetchedOverHttp()
+        {
+            Manifest("1", "a.ab=alpha");
+            m_host.Write("www/check/pc.txt", "{\"upgradeVersion\":\"1.1\",\"upgradeUri\":\"" + m_host.Url("res/").Replace("http:", "https:") + "\"}");
+            for (int i = 0; i < 5; i++)
+            {
+                m_errors.Clear();
+                Startup();
+            }
+            Assert.Equal(0, m_finished);
+            Assert.Empty(m_files);
+        }
+
+        [Fact]
         public void AManifestThatCannotBeFetchedReportsTheLanguageText()
         {
             Startup();

@@ -262,13 +262,11 @@ namespace VELNOTIX
                         || www.error.Contains("SSLKeyException")
                         || www.error.Contains("SSLPeerUnverifiedException"))
                     {
-                        this.forceUseHttp = true;
-
                         TryReplaceNetPathHttpsToHttp();
 
                         if (manifestErrorCount == 0)
                         {
-                            //只立即重试一次使用http协议请求的索引文件
+                            //只立即重试一次请求索引文件，协议不变
                             Startup(this.m_localPath, affirmDownload);
 
                         }
@@ -622,7 +620,15 @@ namespace VELNOTIX
                     while (!www.isDone);
 
                     error = www.error;
-
+                    // Only a file that stays inside the local folder and has the manifest's MD5 is saved.
+                    if (String.IsNullOrEmpty(error) && !Path.GetFullPath(this.m_localPath + ri.URL).StartsWith(Path.GetFullPath(this.m_localPath), StringComparison.Ordinal))
+                    {
+                        error = "path outside the local folder";
+                    }
+                    else if (String.IsNullOrEmpty(error) && !String.Equals(BitConverter.ToString(MD5.Create().ComputeHash(www.bytes)).Replace("-", ""), ri.MD5, StringComparison.OrdinalIgnoreCase))
+                    {
+                        error = "MD5 differs from the manifest";
+                    }
 
                     if (!String.IsNullOrEmpty(error))
                     {
