@@ -32,6 +32,7 @@ public class RawImageUVEffect : MonoBehaviour {
 	public void SetCurUVRect(Rect rect) {
 		if(myRawImage!=null) {
 			myRawImage.uvRect = rect;
+			tempRect = rect;
 		}
 	}
 	

@@ -142,11 +142,12 @@ namespace VELNOTIX
 				WWWJsonEventArgs WWWJsonEvArgs = new WWWJsonEventArgs(resultEventType, resultErrorMsg, resultNode, resultText);
 				if(callback != null)
 				{
-					// Exceptions from the callback are dropped, so disposing the WWW in finally
+					// Exceptions from the callback are logged, so disposing the WWW in finally
 					// still follows.
 					try{
 						callback(WWWJsonEvArgs);
-					}catch{
+					}catch(System.Exception e){
+						Debug.LogError(e);
 					}
 				}
 			}
