@@ -27,7 +27,7 @@ namespace VELNOTIX
                 assetbundleMgr.UnloadAssetBundle(assetbundlePath);
                 return null;
             }
-            assetCache.Add(assetKey, new AssetObject(assetName, assetbundlePath, assetObj, GetAssetType<T>(), keepInMemory));
+            assetCache.Add(assetKey, new AssetObject(assetName, assetbundlePath, assetObj, GetObjectType<T>(), keepInMemory));
             return assetObj;
         }
 
@@ -40,7 +40,7 @@ namespace VELNOTIX
             }
             T assetObj = Resources.Load(resouceName) as T;
             if (assetObj != null)
-                assetCache.Add(resouceName, new AssetObject(resouceName, null, assetObj, GetAssetType<T>(), keepInMemory));
+                assetCache.Add(resouceName, new AssetObject(resouceName, null, assetObj, GetObjectType<T>(), keepInMemory));
             return assetObj;
         }
 

@@ -47,7 +47,7 @@ namespace VELNOTIX
         /// Sprite maps to Texture. Any type not listed becomes Other and is only reached by
         /// unloading all or unloading Other.
         /// </summary>
-        private ObjectType GetAssetType<T>() where T : Object
+        private ObjectType GetObjectType<T>() where T : Object
         {
             if (typeof(GameObject) == typeof(T)) return ObjectType.GameObject;
             else if (typeof(Shader) == typeof(T)) return ObjectType.Shader;
@@ -136,7 +136,7 @@ namespace VELNOTIX
                 string assetKey = assetbundlePath + "#" + assetName;
                 if (!assetCache.ContainsKey(assetKey))
                 {
-                    assetCache.Add(assetKey, new AssetObject(assetName, assetbundlePath, assetObj,GetAssetType<T>(), keepInMemory));
+                    assetCache.Add(assetKey, new AssetObject(assetName, assetbundlePath, assetObj,GetObjectType<T>(), keepInMemory));
                 }
                 else assetCache[assetKey].refCount++;
             }
