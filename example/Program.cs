@@ -12,17 +12,17 @@ static class Program
     static int Main()
     {
         Application.dataPath = Path.GetFullPath("src");
-        SESingleton<ConfigManager>.Ins.LoadConfigFileInEditor();
-        using (new GameServer(Path.GetFullPath("stubs/GameServer/www"), new Uri(SESingleton<ConfigManager>.Ins.srvUrl).Port))
+        ConfigManager.Ins.LoadConfigFileInEditor();
+        using (new GameServer(Path.GetFullPath("stubs/GameServer/www"), new Uri(ConfigManager.Ins.srvUrl).Port))
         {
-            VelnoTixSingleton<LanguageManager>.GenerateObject("LanguageManager");
-            VelnoTixSingleton<ServerManager>.GenerateObject("ServerManager");
-            VelnoTixSingleton<WebServiceManager>.GenerateObject("WebServiceManager");
-            VelnoTixSingleton<DownloadManager>.GenerateObject("DownloadManager");
-            VelnoTixSingleton<ResourceManager>.GenerateObject("ResourceManager");
+            LanguageManager.GenerateObject("LanguageManager");
+            ServerManager.GenerateObject("ServerManager");
+            WebServiceManager.GenerateObject("WebServiceManager");
+            DownloadManager.GenerateObject("DownloadManager");
+            ResourceManager.GenerateObject("ResourceManager");
 
             bool done = false, failed = false;
-            DownloadManager downloads = VelnoTixSingleton<DownloadManager>.Ins;
+            DownloadManager downloads = DownloadManager.Ins;
             downloads.totalProgressCallback = (loaded, total, speed) => Console.WriteLine("progress: {0}/{1} bytes", loaded, total);
             downloads.fileFinishCallback = (info) => Console.WriteLine("downloaded: " + info.URL);
             downloads.errorCallback = (message, button, retry) =>
@@ -38,12 +38,12 @@ static class Program
             };
             downloads.finishCallback = (go) =>
             {
-                VelnoTixSingleton<ResourceManager>.Ins.Init();
+                ResourceManager.Ins.Init();
                 GameObject button = ResourceManager.LoadAssetObject<GameObject>("ui", "button");
                 Console.WriteLine("asset ui/button: " + (button ? button.name + " (" + button.GetType().Name + ")" : "null"));
                 failed |= !button;
 
-                WSServerInfoImpl serverInfo = VelnoTixSingleton<WebServiceManager>.Ins.ServerInfoImpl;
+                WSServerInfoImpl serverInfo = WebServiceManager.Ins.ServerInfoImpl;
                 serverInfo.OnResponse += (success, text) =>
                 {
                     Console.WriteLine("server info ({0}): {1}", success ? "ok" : "failed", text);

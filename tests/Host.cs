@@ -50,7 +50,7 @@ namespace VELNOTIX.Tests
         {
             File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Config.txt"), "{\"Url\":\"" + Url("serverlist.txt")
                 + "\",\"ResUrl\":\"" + Url(resPath) + "\",\"ResUrlStandby\":\"" + Url(resStandbyPath) + "\",\"ScriptVersion\":\"1\"}");
-            SESingleton<ConfigManager>.Ins.LoadConfigFileInEditor();
+            ConfigManager.Ins.LoadConfigFileInEditor();
         }
 
         public void Write(string path, string text)

@@ -22,7 +22,7 @@ namespace VELNOTIX.Tests
         public HotUpdateTests()
         {
             m_local = Path.Combine(m_host.Root, "local") + "/";
-            VelnoTixSingleton<ResourceManager>.GenerateObject();
+            ResourceManager.GenerateObject();
             Host.Fresh<LanguageManager>();
             Host.Fresh<ServerManager>();
             m_downloads = Host.Fresh<DownloadManager>();
@@ -70,7 +70,7 @@ namespace VELNOTIX.Tests
         {
             m_host.Write("www/check/pc.txt", reply);
             WWWJsonEventArgs result = null;
-            VelnoTixSingleton<ServerManager>.Ins.RequestCheckResource(args => result = args);
+            ServerManager.Ins.RequestCheckResource(args => result = args);
             Host.RunUntil(() => result != null);
             return result;
         }
@@ -167,7 +167,7 @@ namespace VELNOTIX.Tests
         [Fact]
         public void VersionRulesOfTheCheckReply()
         {
-            ServerManager server = VelnoTixSingleton<ServerManager>.Ins;
+            ServerManager server = ServerManager.Ins;
             string reply = "{\"upgradeVersion\":\"2.5\",\"upgradeUri\":\"new\",\"oldUpgradeVersion\":\"1.3\",\"oldUpgradeUri\":\"old\",";
 
             Assert.True(Check(reply + "\"forceUpgrade\":true,\"isMaintenance\":true}").Success);
@@ -184,17 +184,17 @@ namespace VELNOTIX.Tests
         public void ServerRepliesAndErrors()
         {
             Assert.Equal(WWWJsonEventResultType.ParseError, Check("<html>busy</html>").ErrorType);
-            Assert.False(VelnoTixSingleton<ServerManager>.Ins.IsValidRes);
+            Assert.False(ServerManager.Ins.IsValidRes);
 
             File.Delete(Path.Combine(m_host.Root, "www/check/pc.txt"));
             WWWJsonEventArgs result = null;
-            VelnoTixSingleton<ServerManager>.Ins.RequestCheckResource(args => result = args);
+            ServerManager.Ins.RequestCheckResource(args => result = args);
             Host.RunUntil(() => result != null);
             Assert.Equal(WWWJsonEventResultType.NetError, result.ErrorType);
 
             m_host.Write("www/serverlist.txt", "{\"servers\":[{\"name\":\"one\"}]}");
             result = null;
-            VelnoTixSingleton<ServerManager>.Ins.RequestServerList(args => result = args, "127.0.0.1");
+            ServerManager.Ins.RequestServerList(args => result = args, "127.0.0.1");
             Host.RunUntil(() => result != null);
             Assert.True(result.Success);
             Assert.Equal("[{\"name\":\"one\"}]", result.ResultNode["servers"].ToString());

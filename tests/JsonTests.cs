@@ -39,7 +39,7 @@ namespace VELNOTIX.Tests
                 File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Config.txt"),
                     "{\"Url\":\"http://127.0.0.1:1/list\",\"ResUrl\":\"r/{0}\",\"ResUrlStandby\":\"s/{0}\",\"Platform\":\"PC\"," +
                     "\"ScriptVersion\":\"7\",\"Version\":\"1.0.3\",\"ForumAddress\":\"f\",\"UpdateUrl\":\"u\"}");
-                ConfigManager config = SESingleton<ConfigManager>.Ins;
+                ConfigManager config = ConfigManager.Ins;
                 bool called = false;
                 var routine = config.LoadConfigFile("Config.txt", ok => called = ok);
                 while (routine.MoveNext()) { }

@@ -33,12 +33,12 @@ namespace VELNOTIX.Tests
 
         private static Dictionary<string, BundleObject> Bundles()
         {
-            return Field<Dictionary<string, BundleObject>>(Field<AssetBundleManager>(VelnoTixSingleton<ResourceManager>.Ins, "assetbundleMgr"), "bundleCache");
+            return Field<Dictionary<string, BundleObject>>(Field<AssetBundleManager>(ResourceManager.Ins, "assetbundleMgr"), "bundleCache");
         }
 
         private static Dictionary<string, AssetObject> Cache()
         {
-            return Field<Dictionary<string, AssetObject>>(VelnoTixSingleton<ResourceManager>.Ins, "assetCache");
+            return Field<Dictionary<string, AssetObject>>(ResourceManager.Ins, "assetCache");
         }
 
         [Fact]

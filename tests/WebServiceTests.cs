@@ -20,7 +20,7 @@ namespace VELNOTIX.Tests
         {
             m_host.Write("www/serverlist.txt", "servers <&> 1");
             Host.Fresh<WebServiceManager>();
-            WSServerInfoImpl serverInfo = VelnoTixSingleton<WebServiceManager>.Ins.ServerInfoImpl;
+            WSServerInfoImpl serverInfo = WebServiceManager.Ins.ServerInfoImpl;
             serverInfo.OnResponse += (ok, text) => m_responses.Add(ok + ":" + text);
 
             serverInfo.PostAsync("<Envelope/>");

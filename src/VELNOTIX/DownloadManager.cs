@@ -26,13 +26,13 @@ namespace VELNOTIX
         {
             //相同应用名，相同发布渠道
             string url;
-            if (isStandby && !String.IsNullOrEmpty(SESingleton<ConfigManager>.Ins.resUrlStandby))
+            if (isStandby && !String.IsNullOrEmpty(ConfigManager.Ins.resUrlStandby))
             {
-                url = SESingleton<ConfigManager>.Ins.resUrlStandby;
+                url = ConfigManager.Ins.resUrlStandby;
             }
             else
             {
-                url = SESingleton<ConfigManager>.Ins.resUrl;
+                url = ConfigManager.Ins.resUrl;
             }
 
             if (url.Contains("{0}"))
@@ -103,12 +103,12 @@ namespace VELNOTIX
             {
                 checkResUrl = GetConfigResUrl(isStandbyUrl);
             }
-            VelnoTixSingleton<ServerManager>.Ins.RequestCheckResource((args) =>
+            ServerManager.Ins.RequestCheckResource((args) =>
             {
                 if (args.Success)
                 {
                     UnityEngine.Debug.Log("check res success :" + args.Text);
-                    m_netPath = VelnoTixSingleton<ServerManager>.Ins.UpgradeUri;
+                    m_netPath = ServerManager.Ins.UpgradeUri;
 
 
                     TryReplaceNetPathHttpsToHttp();
@@ -118,7 +118,7 @@ namespace VELNOTIX
                 else
                 {
                     //如果备用检查服务器不为空，则请求备用服务器
-                    if (!isStandbyUrl && !String.IsNullOrEmpty(SESingleton<ConfigManager>.Ins.resUrlStandby))
+                    if (!isStandbyUrl && !String.IsNullOrEmpty(ConfigManager.Ins.resUrlStandby))
                     {
                         StartRequestCheckResource(affirmDownload, true);
                     }
@@ -135,7 +135,7 @@ namespace VELNOTIX
         {
             if (null != errorCallback)
             {
-                errorCallback(VelnoTixSingleton<LanguageManager>.Ins.GetString("UIVELNOTIX_Resouce_Order_Download_Failed"), null, () =>
+                errorCallback(LanguageManager.Ins.GetString("UIVELNOTIX_Resouce_Order_Download_Failed"), null, () =>
                 {
                     StopLastWaitRetryStartup();
 
@@ -299,9 +299,9 @@ namespace VELNOTIX
                     {
                         //判断是否需要强制大版本更新
                         bool needUpdateByChannel = false;
-                        if (!String.IsNullOrEmpty(SESingleton<ConfigManager>.Ins.scriptVersion))
+                        if (!String.IsNullOrEmpty(ConfigManager.Ins.scriptVersion))
                         {
-                            if (this.newManifest.resMap.ContainsKey(ScriptVersionKey) && !this.newManifest.resMap[ScriptVersionKey].MD5.Equals(SESingleton<ConfigManager>.Ins.scriptVersion) && !m_downloadFromLocal)
+                            if (this.newManifest.resMap.ContainsKey(ScriptVersionKey) && !this.newManifest.resMap[ScriptVersionKey].MD5.Equals(ConfigManager.Ins.scriptVersion) && !m_downloadFromLocal)
                             {
                                 Debug.Log("Need Update Big Version!!!");
                                 needUpdateByChannel = true;
@@ -310,7 +310,7 @@ namespace VELNOTIX
                                 {
                                     this.setUITypeCallback(1, () =>
                                     {
-                                        Application.OpenURL(SESingleton<ConfigManager>.Ins.updateUrl);
+                                        Application.OpenURL(ConfigManager.Ins.updateUrl);
                                     }, "");
                                 }
                             }
@@ -333,7 +333,7 @@ namespace VELNOTIX
                                 }
                                 else if (item.Key.Equals(AssetsVersionKey))
                                 {
-                                    SESingleton<ConfigManager>.Ins.assetsVersion = item.Value.Size.ToString();
+                                    ConfigManager.Ins.assetsVersion = item.Value.Size.ToString();
                                 }
                             }
                             if (this.m_preDownLoadQueue.Count > 0)
@@ -539,7 +539,7 @@ namespace VELNOTIX
                 {
                     if (null != errorCallback)
                     {
-                        errorCallback(VelnoTixSingleton<LanguageManager>.Ins.GetString("UIVELNOTIX_Resouce_ReDownload", m_errorResList[0], m_errorResList.Count), VelnoTixSingleton<LanguageManager>.Ins.GetString("UIVELNOTIX_Download"), () =>
+                        errorCallback(LanguageManager.Ins.GetString("UIVELNOTIX_Resouce_ReDownload", m_errorResList[0], m_errorResList.Count), LanguageManager.Ins.GetString("UIVELNOTIX_Download"), () =>
                         {
                             Startup(m_localPath, false);
                         });
@@ -659,7 +659,7 @@ namespace VELNOTIX
 
                 if (null != errorCallback)
                 {
-                    errorCallback(VelnoTixSingleton<LanguageManager>.Ins.GetString("UIVELNOTIX_Resouce_Download_Failed") + "\n" + ri.URL, null, null);
+                    errorCallback(LanguageManager.Ins.GetString("UIVELNOTIX_Resouce_Download_Failed") + "\n" + ri.URL, null, null);
                 }
             }
         }

@@ -297,9 +297,9 @@ namespace VELNOTIX
             // Must run before any bundle load, because assetbundleMgr stays null until here. The
             // manager lives on a child object of this singleton.
             GameObject goAssetBundleManager = new GameObject("AssetBundleManager");
-            goAssetBundleManager.transform.SetParent(VelnoTixSingleton<ResourceManager>.Ins.transform);
-            VelnoTixSingleton<ResourceManager>.Ins.assetbundleMgr = goAssetBundleManager.AddComponent<AssetBundleManager>();
-            VelnoTixSingleton<ResourceManager>.Ins.assetbundleMgr.Init();
+            goAssetBundleManager.transform.SetParent(Ins.transform);
+            Ins.assetbundleMgr = goAssetBundleManager.AddComponent<AssetBundleManager>();
+            Ins.assetbundleMgr.Init();
         }
 
         /// <summary>
@@ -308,10 +308,10 @@ namespace VELNOTIX
         /// <param name="assetbundlePath">AB资源的存放地址，例:音频资源的地址为 fightsystem/sound/sound</param>
         public static string[] GetAllAssetsNameInAB(string assetbundlePath)
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null && assetbundlePath != null)
+            if (Ins != null && assetbundlePath != null)
             {
                 // Public names are lowered and get ".ab" added, so callers pass the bare path.
-                return VelnoTixSingleton<ResourceManager>.Ins._GetAllAssetsNameInAB(assetbundlePath.ToLower() + ".ab");
+                return Ins._GetAllAssetsNameInAB(assetbundlePath.ToLower() + ".ab");
             }
             else return new string[] { };
         }
@@ -327,11 +327,11 @@ namespace VELNOTIX
         /// <param name="keepInMemory">是否驻留内存</param>
         public static T LoadAssetObject<T>(string assetbundlePath, string assetbundleName, bool keepInMemory = false) where T : Object
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null && assetbundleName != null)
+            if (Ins != null && assetbundleName != null)
             {
                 // Only assetbundleName is checked for null; assetbundlePath is lowered without a
                 // check.
-                return VelnoTixSingleton<ResourceManager>.Ins._LoadAssetObject<T>(assetbundlePath.ToLower() + ".ab",
+                return Ins._LoadAssetObject<T>(assetbundlePath.ToLower() + ".ab",
                     assetbundleName.ToLower(),keepInMemory);
             }
             return default(T);
@@ -345,9 +345,9 @@ namespace VELNOTIX
         /// <param name="keepInMemory">是否驻留内存</param>
         public static T LoadAssetObject<T>(string resouceName, bool keepInMemory = false) where T : Object
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                return VelnoTixSingleton<ResourceManager>.Ins._LoadAssetObject<T>(resouceName.ToLower(), keepInMemory);
+                return Ins._LoadAssetObject<T>(resouceName.ToLower(), keepInMemory);
             }
             return default(T);
         }
@@ -362,9 +362,9 @@ namespace VELNOTIX
         public static void LoadAssetObjectAsync<T>(string resouceName, System.Action<float> progress,
             System.Action<T> completed, bool keepInMemory = false) where T : Object
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._LoadAssetObjectAsync<T>(resouceName.ToLower(),
+                Ins._LoadAssetObjectAsync<T>(resouceName.ToLower(),
                     progress,completed,keepInMemory);
             }
         }
@@ -381,9 +381,9 @@ namespace VELNOTIX
         public static void LoadAssetObjectAsync<T>(string assetbundlePath, string assetbundleName,
             System.Action<float> progress,System.Action<T> completed, bool keepInMemory = false) where T : Object
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._LoadAssetObjectAsync<T>(assetbundlePath.ToLower() + ".ab",
+                Ins._LoadAssetObjectAsync<T>(assetbundlePath.ToLower() + ".ab",
                     assetbundleName.ToLower(), progress, completed, keepInMemory);
             }
         }
@@ -395,9 +395,9 @@ namespace VELNOTIX
         /// <param name="assetbunldeName">ab包中asset的名字</param>
         public static void UnloadAssetObject(string assetbundlePath, string assetbunldeName)
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._UnloadAssetObject(assetbundlePath.ToLower() + ".ab",
+                Ins._UnloadAssetObject(assetbundlePath.ToLower() + ".ab",
                     assetbunldeName.ToLower());
             }
         }
@@ -408,9 +408,9 @@ namespace VELNOTIX
         /// <param name="resouceName">resources的名字,例:Resources.Load<T>("config/productinfo")其中resouceName是 "config/productinfo"</param>
         public static void UnloadAssetObject(string resouceName)
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._UnloadAssetObject(resouceName.ToLower());
+                Ins._UnloadAssetObject(resouceName.ToLower());
             }
         }
 
@@ -419,9 +419,9 @@ namespace VELNOTIX
         /// </summary>
         public static void UnloadAllAssetObject()
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._UnloadAllAssetObject();
+                Ins._UnloadAllAssetObject();
             }
         }
 
@@ -431,9 +431,9 @@ namespace VELNOTIX
         /// <param name="objectType">具体类型</param>
         public static void UnloadAssetObjectType(ObjectType objectType)
         {
-            if (VelnoTixSingleton<ResourceManager>.Ins != null)
+            if (Ins != null)
             {
-                VelnoTixSingleton<ResourceManager>.Ins._UnloadAssetObjectType(objectType);
+                Ins._UnloadAssetObjectType(objectType);
             }
         }
 

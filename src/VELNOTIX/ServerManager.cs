@@ -58,7 +58,7 @@ namespace VELNOTIX
 			//设置版本?
 			var Headers = new Dictionary<string, string>();
 			// client_version is always sent, as an empty string when no script version is set.
-			string version = SESingleton<ConfigManager>.Ins.scriptVersion;
+			string version = ConfigManager.Ins.scriptVersion;
 			if(version == null)
 			{
 				version = string.Empty;
@@ -188,7 +188,7 @@ namespace VELNOTIX
 				{
 					return m_resInfo.newUpgradeUri;
 				}
-				else if(SESingleton<ConfigManager>.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
+				else if(ConfigManager.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
 				{
 					return m_resInfo.newUpgradeUri;
 				}
@@ -204,7 +204,7 @@ namespace VELNOTIX
 				{
 					return m_resInfo.newScriptVersion;
 				}
-				else if(SESingleton<ConfigManager>.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
+				else if(ConfigManager.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
 				{
 					return m_resInfo.newScriptVersion;
 				}
@@ -220,7 +220,7 @@ namespace VELNOTIX
 				{
 					return m_resInfo.newAssetsVersion;
 				}
-				else if(SESingleton<ConfigManager>.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
+				else if(ConfigManager.Ins.ScriptVersionNum == m_resInfo.newScriptVersion)
 				{
 					return m_resInfo.newAssetsVersion;
 				}
@@ -251,7 +251,7 @@ namespace VELNOTIX
 			string resourceURL = customURL;
 			if (string.IsNullOrEmpty(resourceURL))
 			{
-				resourceURL = SESingleton<ConfigManager>.Ins.resUrl;
+				resourceURL = ConfigManager.Ins.resUrl;
 				// "{0}" takes the lowered platform name, e.g. ".../{0}/res" becomes
 				// ".../android/res".
 				if(resourceURL.Contains("{0}"))
@@ -342,7 +342,7 @@ namespace VELNOTIX
 			string serverListURL = customURL;
 			if (string.IsNullOrEmpty(serverListURL))
 			{
-				serverListURL = SESingleton<ConfigManager>.Ins.srvUrl;
+				serverListURL = ConfigManager.Ins.srvUrl;
 			}
 			
 			if (!string.IsNullOrEmpty(myIP))

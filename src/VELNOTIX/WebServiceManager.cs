@@ -17,7 +17,7 @@ namespace VELNOTIX
         {
             // Built in Awake so the server connection exists before any Start reads
             // ServerInfoImpl; it uses the srvUrl ConfigManager holds at that moment.
-            m_serverInfoImpl = new WSServerInfoImpl(SESingleton<ConfigManager>.Ins.srvUrl);
+            m_serverInfoImpl = new WSServerInfoImpl(ConfigManager.Ins.srvUrl);
         }
     }
 }
