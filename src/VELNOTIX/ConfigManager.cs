@@ -70,24 +70,24 @@ namespace VELNOTIX
 		{
 			JSONNode json = JSON.Parse(result);
 
-			srvUrl 				= (string)json ["Url"];
+			srvUrl 				= json ["Url"];
 
-			resUrl 				= (string)json ["ResUrl"];
-			resUrlStandby 		= (string)json ["ResUrlStandby"];
+			resUrl 				= json ["ResUrl"];
+			resUrlStandby 		= json ["ResUrlStandby"];
 
-			platform 			= (string)json ["Platform"];
-			scriptVersion 		= (string)json ["ScriptVersion"];
+			platform 			= json ["Platform"];
+			scriptVersion 		= json ["ScriptVersion"];
 
-			bundleVersion 		= (string)json ["Version"];
+			bundleVersion 		= json ["Version"];
 
-			forumAddress 		= (string)json ["ForumAddress"];
+			forumAddress 		= json ["ForumAddress"];
 
-			updateUrl 			= (string)json ["UpdateUrl"];
+			updateUrl 			= json ["UpdateUrl"];
         }
         
 		String GetJsonString(JSONNode json, string key)
 		{
-			string tmp = (string)json [key];
+			string tmp = json [key];
             if (tmp != null) 
 			{
 				return tmp;

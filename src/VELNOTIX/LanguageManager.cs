@@ -22,7 +22,7 @@ namespace VELNOTIX
         /// </summary>
         public string GetString(string key, params object[] args)
         {
-            string text = (string)m_texts[key];
+            string text = m_texts[key];
             if (text == null)
             {
                 return key;

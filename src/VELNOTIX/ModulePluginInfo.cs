@@ -20,8 +20,8 @@ namespace VELNOTIX
 
         public void FromJSON(JSONObject jsonObject)
         {
-            m_strName = (string)jsonObject["m_strName"];
-            m_strVersion = (string)jsonObject["m_strVersion"];
+            m_strName = jsonObject["m_strName"];
+            m_strVersion = jsonObject["m_strVersion"];
         }
     }
 }

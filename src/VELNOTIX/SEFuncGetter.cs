@@ -66,8 +66,7 @@ namespace VELNOTIX
 		/// </summary>
 		public static bool ContainsGetter(string key)
 		{
-			var d = GetDelegate(key);
-			return d != null;
+			return GetDelegate(key) != null;
 		}
 	}
 

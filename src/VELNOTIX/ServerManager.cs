@@ -280,7 +280,7 @@ namespace VELNOTIX
 			if (resultJson != null)
 			{
 				m_resResultJSONObject = resultJson.AsObject;
-				string version = (string)m_resResultJSONObject["upgradeVersion"];
+				string version = m_resResultJSONObject["upgradeVersion"];
 				version = version.Trim();
 				string[] versions = version.Split('.');
 				if (versions.Length == 2)
@@ -288,9 +288,9 @@ namespace VELNOTIX
 					int.TryParse(versions[0], out m_resInfo.newScriptVersion);
 					int.TryParse(versions[1], out m_resInfo.newAssetsVersion);
 				}
-				m_resInfo.newUpgradeUri = (string)m_resResultJSONObject["upgradeUri"];
+				m_resInfo.newUpgradeUri = m_resResultJSONObject["upgradeUri"];
 
-				version = (string)m_resResultJSONObject["oldUpgradeVersion"];
+				version = m_resResultJSONObject["oldUpgradeVersion"];
 				if (version != null)
 				{
 					versions = version.Trim().Split('.');
@@ -301,7 +301,7 @@ namespace VELNOTIX
 				{
 					int.TryParse(versions[0], out m_resInfo.oldScriptVersion);
 					int.TryParse(versions[1], out m_resInfo.oldAssetsVersion);
-					m_resInfo.oldUpgradeUri = (string)m_resResultJSONObject["oldUpgradeUri"];
+					m_resInfo.oldUpgradeUri = m_resResultJSONObject["oldUpgradeUri"];
 				}
 				else
 				{
@@ -310,8 +310,8 @@ namespace VELNOTIX
 					m_resInfo.oldUpgradeUri = m_resInfo.newUpgradeUri;
 				}
 					
-				m_resInfo.forceUpgrade = (bool)m_resResultJSONObject["forceUpgrade"];
-				m_resInfo.isMaintenance=  (bool)m_resResultJSONObject["isMaintenance"];
+				m_resInfo.forceUpgrade = m_resResultJSONObject["forceUpgrade"];
+				m_resInfo.isMaintenance=  m_resResultJSONObject["isMaintenance"];
 			}
 			else
 			{
